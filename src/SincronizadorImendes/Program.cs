@@ -26,6 +26,7 @@ namespace SincronizadorImendes
                 Application.EnableVisualStyles();
                 Application.SetCompatibleTextRenderingDefault(false);
 
+                config = ConfigManager.Carregar();
                 telap = new Form1();
                 Application.Run(telap);
             }

@@ -1,0 +1,10 @@
+-- Stand-in for an ERP's data (sample company and products), loaded by iniciar.sh: see README.
+INSERT INTO tsc008a (EMPCOD, EMPCNPJ, CNAE, CRT, regexpimd, regtribimd, contriimd, EMPNOM, EMPEST) VALUES
+(1, '12345678000195', '4711302', '3', '', 'P', '1', 'Mercado Exemplo Ltda', 'SP');
+
+INSERT INTO tslc003 (CODIGO, CODBAR, DESCPRO) VALUES
+(1, '7891000100103', 'LEITE CONDENSADO 395G'),
+(2, '7894900011517', 'REFRIGERANTE COLA 2L'),
+(3, '7891910000197', 'ACUCAR REFINADO 1KG'),
+(4, '7890000001236', 'PRODUTO SEM CADASTRO NO IMENDES'),
+(5, 'ABC123', 'PRODUTO COM CODIGO INTERNO');
