@@ -6,7 +6,6 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net.Sockets;
 using System.Threading;
 using System.Windows.Forms;
 using Xunit;
@@ -37,20 +36,10 @@ namespace SincronizadorImendes.Tests
             Uri url = new Uri(Program.config.url);
             stub = Process.Start(new ProcessStartInfo("mono", $"\"{Path.Combine(pasta, "ImendesStub.exe")}\" {url.Port} {Program.config.usuario} {Program.config.senha} \"{catalogo}\" estado.json")
             {
-                UseShellExecute = false
+                UseShellExecute = false,
+                RedirectStandardOutput = true
             });
-            for (int i = 0; i < 100; i++)
-            {
-                try
-                {
-                    new TcpClient(url.Host, url.Port).Close();
-                    return;
-                }
-                catch (SocketException)
-                {
-                    Thread.Sleep(100);
-                }
-            }
+            Assert.StartsWith("iMendes (stand-in) ouvindo", stub.StandardOutput.ReadLine());
         }
 
         protected void AbrirTela()
