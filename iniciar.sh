@@ -16,7 +16,7 @@ if ! $SUDO mysqladmin ping >/dev/null 2>&1; then
 fi
 $SUDO mysql -e "CREATE DATABASE IF NOT EXISTS imendes;
     CREATE USER IF NOT EXISTS 'imendes'@'%' IDENTIFIED BY 'imendes';
-    GRANT ALL PRIVILEGES ON \`imendes%\`.* TO 'imendes'@'%';"
+    GRANT ALL PRIVILEGES ON imendes.* TO 'imendes'@'%';"
 if [ -z "$($SUDO mysql imendes -N -e "SHOW TABLES LIKE 'tslc003'")" ]; then
     $SUDO mysql imendes < src/SincronizadorImendes/schema.sql
     $SUDO mysql imendes < stubs/dados.sql
