@@ -145,7 +145,7 @@ namespace ImendesStub
 
         static JArray Catalogo()
         {
-            return JArray.Parse(File.ReadAllText(catalogo));
+            return (JArray)JObject.Parse(File.ReadAllText(catalogo))["grupo"];
         }
 
         static bool Grupo(JToken grupo, string codigo)

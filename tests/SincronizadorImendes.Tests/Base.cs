@@ -91,9 +91,9 @@ namespace SincronizadorImendes.Tests
 
         protected static void EditarCatalogo(Action<JArray> edicao)
         {
-            JArray grupos = JArray.Parse(File.ReadAllText(catalogo));
-            edicao(grupos);
-            File.WriteAllText(catalogo, grupos.ToString());
+            JObject dados = Json(catalogo);
+            edicao((JArray)dados["grupo"]);
+            File.WriteAllText(catalogo, dados.ToString());
         }
 
         public void Dispose()
