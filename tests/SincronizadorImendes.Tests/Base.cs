@@ -79,6 +79,11 @@ namespace SincronizadorImendes.Tests
             return DB_Util.ExecuteScalar<T>(sql);
         }
 
+        protected static string Coluna(string coluna, string tabela, string onde = "1")
+        {
+            return Valor<string>($"SELECT GROUP_CONCAT(CONCAT_WS(':', {coluna}) ORDER BY 1 SEPARATOR ' ') FROM {tabela} WHERE {onde}");
+        }
+
         protected static void Sql(string sql)
         {
             DB_Util.ExecuteNonQuery(sql);

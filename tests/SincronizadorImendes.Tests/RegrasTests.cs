@@ -15,11 +15,6 @@ namespace SincronizadorImendes.Tests
             FUNC_DAL.imposto_produtos_imendes(0);
         }
 
-        static string Coluna(string coluna, string tabela, string onde = "1")
-        {
-            return Valor<string>($"SELECT GROUP_CONCAT(CONCAT_WS(':', {coluna}) ORDER BY 1 SEPARATOR ' ') FROM {tabela} WHERE {onde}");
-        }
-
         [Fact]
         public void Cst_pis_cofins_convertido_para_crt_1_e_4()
         {

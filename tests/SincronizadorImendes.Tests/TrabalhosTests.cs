@@ -51,9 +51,9 @@ namespace SincronizadorImendes.Tests
             Assert.Equal(new[] { "7891000100103", "7894900011517", "7891910000197", "7890000001236" }, envio["produto"].Select(p => (string)p["codigo"]));
             Assert.Equal("12345678000195", (string)envio["cabecalho"]["cnpj"]);
             Assert.Equal("OK", (string)Json("retorno.json")["cabecalho"]["mensagem"]);
-            Assert.Equal("1:1001 2:1002 3:1003 4:", Valor<string>("SELECT GROUP_CONCAT(codprod, ':', IFNULL(codigogp, '') ORDER BY codprod SEPARATOR ' ') FROM tslimendes"));
+            Assert.Equal("1:1001 2:1002 3:1003 4:", Coluna("codprod, IFNULL(codigogp, '')", "tslimendes"));
             Assert.Equal("22021000 03.007.00 70 04", Valor<string>("SELECT CONCAT_WS(' ', ncm, cest, cstEntPis, cstSaiPis) FROM tslimendes WHERE codprod = 2"));
-            Assert.Equal("1:SP:501 2:SP:601 3:SP:701", Valor<string>("SELECT GROUP_CONCAT(codprod, ':', uf, ':', codregra ORDER BY codprod SEPARATOR ' ') FROM tslimendes_uf"));
+            Assert.Equal("1:SP:501 2:SP:601 3:SP:701", Coluna("codprod, uf, codregra", "tslimendes_uf"));
             Assert.Equal(1, Valor<int>("SELECT status FROM tslimendes WHERE codprod = 4"));
         }
 
@@ -90,7 +90,7 @@ namespace SincronizadorImendes.Tests
             Assert.Equal("17019900 701 61.1100 18.0000", Valor<string>(@"SELECT CONCAT_WS(' ', n.DESCRICAO, n.regraim, b.RED, b.ICMS)
                 FROM tslc003 p INNER JOIN tslc037 n ON n.seq = p.cfnc INNER JOIN tslc037b b ON b.SEQ037 = n.seq AND b.UF = 'SP' WHERE p.CODIGO = 3"));
             Assert.Equal(27, Valor<int>("SELECT COUNT(*) FROM tslc037b WHERE SEQ037 = (SELECT cfnc FROM tslc003 WHERE CODIGO = 3)"));
-            Assert.Equal("3 3 3 1", Valor<string>("SELECT GROUP_CONCAT(status ORDER BY codprod SEPARATOR ' ') FROM tslimendes"));
+            Assert.Equal("1:3 2:3 3:3 4:1", Coluna("codprod, status", "tslimendes"));
         }
 
         [Fact]
@@ -103,7 +103,7 @@ namespace SincronizadorImendes.Tests
             Clicar("btnRequisitarTodos");
 
             Assert.Equal(5, Json("envio.json")["produto"].Count());
-            Assert.Equal("1:3 2:3 3:3 4:1 6:1", Valor<string>("SELECT GROUP_CONCAT(codprod, ':', status ORDER BY codprod SEPARATOR ' ') FROM tslimendes"));
+            Assert.Equal("1:3 2:3 3:3 4:1 6:1", Coluna("codprod, status", "tslimendes"));
             Assert.Equal(3, Valor<int>("SELECT COUNT(*) FROM tslc003 WHERE aliicms IS NOT NULL"));
         }
 
