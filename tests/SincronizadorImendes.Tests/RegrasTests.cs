@@ -1,3 +1,4 @@
+using Newtonsoft.Json.Linq;
 using SincronizadorImendes.DAL;
 using System.IO;
 using System.Linq;
@@ -32,10 +33,12 @@ namespace SincronizadorImendes.Tests
         [Fact]
         public void Tipo_codigo_de_ean13_valido_e_invalido()
         {
-            Sql("INSERT INTO tslc003 (CODIGO, CODBAR, DESCPRO) VALUES (6, '7890000001237', 'EAN INVALIDO')");
+            Sql("INSERT INTO tslc003 (CODIGO, CODBAR, DESCPRO) VALUES (6, '7890000001237', 'EAN INVALIDO'), (7, '7890000001238', 'EAN INVALIDO NO IMENDES')");
+            EditarCatalogo(g => ((JArray)g[0]["produto"]).Add("7890000001238"));
             Requisitar();
             Assert.Equal("4:0 6:1", Coluna("codprod, tipoCodigo", "tslimendes", "status = 1"));
-            Assert.Equal(new[] { 0, 0, 0, 0, 1 }, Json("envio.json")["produto"].Select(p => (int)p["tipoCodigo"]));
+            Assert.Equal("1:0 7:1", Coluna("codprod, tipoCodigo", "tslimendes", "codprod IN (1, 7)"));
+            Assert.Equal(new[] { 0, 0, 0, 0, 1, 1 }, Json("envio.json")["produto"].Select(p => (int)p["tipoCodigo"]));
         }
 
         [Fact]

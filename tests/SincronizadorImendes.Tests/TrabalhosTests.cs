@@ -44,6 +44,7 @@ namespace SincronizadorImendes.Tests
         [Fact]
         public void Sincronizar_pede_os_produtos_novos_e_grava_as_regras()
         {
+            Sql("INSERT INTO tslimendes (codprod, codigo, status, codIMendes, refeicao, tipoCodigo) VALUES (1, '7891000100103', 0, 41, 'N', 0)");
             AbrirTela();
             Clicar("btnSincronizar");
 
@@ -54,6 +55,7 @@ namespace SincronizadorImendes.Tests
             Assert.Equal("1:1001 2:1002 3:1003 4:", Coluna("codprod, IFNULL(codigogp, '')", "tslimendes"));
             Assert.Equal("22021000 03.007.00 70 04", Valor<string>("SELECT CONCAT_WS(' ', ncm, cest, cstEntPis, cstSaiPis) FROM tslimendes WHERE codprod = 2"));
             Assert.Equal("1:SP:501 2:SP:601 3:SP:701", Coluna("codprod, uf, codregra", "tslimendes_uf"));
+            Assert.Equal("1:41:N 2:0:N 3:0:N", Coluna("codprod, codIMendes, tipo", "tslimendes", "codprod < 4"));
             Assert.Equal(1, Valor<int>("SELECT status FROM tslimendes WHERE codprod = 4"));
         }
 
@@ -75,13 +77,14 @@ namespace SincronizadorImendes.Tests
         [Fact]
         public void Sincronizar_aplica_as_regras_aos_produtos()
         {
+            EditarCatalogo(g => g[1]["cest"] = null);
             AbrirTela();
             Clicar("btnSincronizar");
 
             Assert.Equal("01 50 1.6500 01 50 7.6000 1702000 04029900 1 18.0000 0.0000 000 5102",
                 Valor<string>(@"SELECT CONCAT_WS(' ', p.tppis, p.tppise, p.alipis, p.tpcofinss, p.tpcofinse, p.alicofins, p.cest, p.ncm, p.imendes,
                     p.aliicms, p.reducao, c.CODIGO, f.CFOP) FROM tslc003 p INNER JOIN tslc036 c ON c.seq = p.cst INNER JOIN tslc006 f ON f.seq = p.cfop WHERE p.CODIGO = 1"));
-            Assert.Equal("0.0000 100.0000 060 5405", Valor<string>(@"SELECT CONCAT_WS(' ', p.aliicms, p.reducao, c.CODIGO, f.CFOP)
+            Assert.Equal("0.0000 100.0000 060 5405 ", Valor<string>(@"SELECT CONCAT_WS(' ', p.aliicms, p.reducao, c.CODIGO, f.CFOP, p.cest)
                 FROM tslc003 p INNER JOIN tslc036 c ON c.seq = p.cst INNER JOIN tslc006 f ON f.seq = p.cfop WHERE p.CODIGO = 2"));
             Assert.Equal("18.0000 61.1100 SP820001 18.0000", Valor<string>(@"SELECT CONCAT_WS(' ', p.aliicms, p.reducao, p.cbenef, a.ALIQ)
                 FROM tslc003 p INNER JOIN tslc003_ali a ON a.SEQ003ALI = p.seq003ali WHERE p.CODIGO = 3"));
@@ -139,7 +142,8 @@ namespace SincronizadorImendes.Tests
             Assert.Contains(log, l => System.Text.RegularExpressions.Regex.IsMatch(l, @"^\d\d/\d\d/\d{4} \d\d:\d\d:\d\d - Buscando Impostos - Produtos Selecionados: 4 - Requisitando$"));
             Assert.Contains(log, l => l.EndsWith("Atualização concluida"));
 
-            Sql("UPDATE tslimendes SET status = 2, cest = NULL WHERE codprod = 1");
+            Sql("UPDATE tslimendes SET status = 2 WHERE codprod = 1");
+            Sql("DROP TABLE tslc037b");
             Clicar("btnSincronizar");
             Assert.Contains(Log(), l => l.Contains("Erro ao atualizar produtos: "));
             string arquivo = File.ReadAllText("log.txt");

@@ -189,6 +189,8 @@ namespace SincronizadorImendes.DAL
                                 tsimendes.ncm = grupo.ncm;
                                 tsimendes.cest = grupo.cest;
                                 tsimendes.lista = grupo.lista;
+                                tsimendes.tipo = grupo.tipo;
+                                tsimendes.tipoCodigo = req.Single(r => r.codprod == codProd).tipoCodigo ?? 0;
                                 tsimendes.codANP = grupo.codanp;
                                 tsimendes.cstEntPis = AjustarCstPisCofins(grupo.piscofins.cstEnt, grupo.piscofins.nri, crtEmpresa);
                                 tsimendes.cstSaiPis = AjustarCstPisCofins(grupo.piscofins.cstSai, grupo.piscofins.nri, crtEmpresa);
@@ -286,7 +288,7 @@ namespace SincronizadorImendes.DAL
                     SET
                         status       = @status,
                         codigo       = @codigo,
-                        codIMendes   = @codIMendes,
+                        codIMendes   = IF(@codIMendes > 0, @codIMendes, codIMendes),
                         tipoCodigo   = @tipoCodigo,
                         codigogp     = @codigogp,
                         ncm          = @ncm,

@@ -220,7 +220,7 @@ namespace SincronizadorImendes.DAL
                         p.Add("@tpcofinse", MySqlDbType.VarChar).Value = imposto.cstEntPis;
                         p.Add("@alicofins", MySqlDbType.Decimal).Value = imposto.aliqCofins;
 
-                        p.Add("@cest", MySqlDbType.VarChar).Value = imposto.cest.Replace(".", "");
+                        p.Add("@cest", MySqlDbType.VarChar).Value = (imposto.cest ?? "").Replace(".", "");
                         p.Add("@ncm", MySqlDbType.VarChar).Value = imposto.ncm;
                         p.Add("@codigo", MySqlDbType.Int32).Value = imposto.codprod;
                         p.Add("@idfiscal", MySqlDbType.Int32).Value = idfiscal;
@@ -504,7 +504,7 @@ namespace SincronizadorImendes.DAL
                             if (qtd < 1)
                             {
                                 DB_Util.gravalog("Erro ao atulizar Alicotas ncm, produto: " + imposto.codigo);
-                                return;
+                                break;
                             }
 
                             if (DB_Util.ExecuteScalar<int>(
@@ -609,7 +609,7 @@ namespace SincronizadorImendes.DAL
                             if (qtd < 1)
                             {
                                 DB_Util.gravalog("Erro ao atulizar Alicotas produto: " + imposto.codigo);
-                                return;
+                                break;
                             }
                         }
 
@@ -624,7 +624,8 @@ namespace SincronizadorImendes.DAL
                             if (qtd < 1)
                             {
                                 DB_Util.gravalog("Erro ao atulizar status, produto: " + imposto.codigo);
-                                return;
+                                contador++;
+                                continue;
                             }
 
                             DB_Util.gravalog("Produto: " + imposto.codigo + " atualizado " + (contador + 1).ToString() + "/" + imposto_itens.Count.ToString());
