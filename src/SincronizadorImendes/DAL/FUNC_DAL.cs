@@ -10,7 +10,6 @@ namespace SincronizadorImendes.DAL
 
         public static void remove_devolvidos()
         {
-            RETORNO retorno = new RETORNO();
             RDEVENV_DTO rde = new RDEVENV_DTO();
             try
             {
@@ -57,7 +56,7 @@ namespace SincronizadorImendes.DAL
         public static void alterados_imendes()
         {
             List<AltRetorno_DTO> ret_alterados = new List<AltRetorno_DTO>();
-            AltRetorno_DTO ret_aler;
+            AltRetorno_DTO ret_alterado;
             AltEnvio_DTO envio = new AltEnvio_DTO();
 
             try
@@ -70,17 +69,17 @@ namespace SincronizadorImendes.DAL
                 DB_Util.gravalog("Requisitando Alteração");
                
 
-                ret_aler = IMENDES_DAL.consulta_alterados(envio);
+                ret_alterado = IMENDES_DAL.consulta_alterados(envio);
                                              
-                if (ret_aler != null)
+                if (ret_alterado != null)
                 {
-                    if (ret_aler.cabecalho.mensagem != "OK")
-                        DB_Util.gravalog(ret_aler.cabecalho.mensagem);
+                    if (ret_alterado.cabecalho.mensagem != "OK")
+                        DB_Util.gravalog(ret_alterado.cabecalho.mensagem);
                     else
-                        ret_alterados.Add(ret_aler);
+                        ret_alterados.Add(ret_alterado);
                 }
 
-                atuliza_alt(ret_alterados);
+                atualiza_alt(ret_alterados);
             }
             catch (Exception ex)
             {
@@ -88,7 +87,7 @@ namespace SincronizadorImendes.DAL
             }
         }
 
-        public static void atuliza_alt(List<AltRetorno_DTO> req)
+        public static void atualiza_alt(List<AltRetorno_DTO> req)
         {
             foreach (AltRetorno_DTO alt in req)
             {
@@ -139,17 +138,17 @@ namespace SincronizadorImendes.DAL
                 for (int i = 0; i < lista.Count; i++)
                 {
                     env.produto = lista[i];
-                    IMPOSTOS_DTO_RET enviado= IMENDES_DAL.regras_fiscais(env);
-                    if (enviado != null)
+                    IMPOSTOS_DTO_RET retorno = IMENDES_DAL.regras_fiscais(env);
+                    if (retorno != null)
                     {
-                        if (enviado.cabecalho.mensagem != "OK")
+                        if (retorno.cabecalho.mensagem != "OK")
                         {
                             if (status == 0)
-                                DB_Util.gravalog("Buscando Impostos - " + enviado.cabecalho.mensagem);
+                                DB_Util.gravalog("Buscando Impostos - " + retorno.cabecalho.mensagem);
                             else
-                                DB_Util.gravalog("Buscando Impostos Alterados - " + enviado.cabecalho.mensagem);
+                                DB_Util.gravalog("Buscando Impostos Alterados - " + retorno.cabecalho.mensagem);
                         }
-                        lista_retorno.Add(enviado);
+                        lista_retorno.Add(retorno);
                     }
                     
                 }
