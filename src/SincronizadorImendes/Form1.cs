@@ -26,7 +26,7 @@ namespace SincronizadorImendes
 
         private void Form1_Load(object sender, EventArgs e)
         {
-            TSLIMENDES_DAL.criar_indexers();
+            TSLIMENDES_DAL.criar_indices();
             dgvDevolvidos.DataSource = FUNC_DAL.lista_devolvidos();
         }
 

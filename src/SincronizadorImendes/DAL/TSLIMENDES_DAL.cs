@@ -13,14 +13,14 @@ namespace SincronizadorImendes.DAL
             public string Key_name { get; set; }
         }
 
-        static List<string> indexers = new List<string>
+        static List<string> indices = new List<string>
         {
             "codigo"
         };
 
-        public static void criar_indexers()
+        public static void criar_indices()
         {
-            foreach (var item in indexers)
+            foreach (var item in indices)
             {
                 var indexes = DB_Util.QueryAuto<IndexInfo>(
                     "SHOW INDEX FROM tslimendes",
@@ -139,7 +139,7 @@ namespace SincronizadorImendes.DAL
                     {
                         idfiscal = DB_Util.ExecuteScalar<int>(
                         @"SELECT IDFISCAL FROM gpfiscal WHERE CCLASSTRIB = @cclasstrib AND ALI_CBS = @alicbs AND IBS_UF = @ibsuf AND 
-                        IBS_MUN = @ibsmun AND CST_CBS = @cstcbs AND REDALI_CBS = @redalicbs AND REDBC_CBS = @redbccbs AND REDALI_IBS = @redaliibs AND REDBC_IBS = @redbcis",
+                        IBS_MUN = @ibsmun AND CST_CBS = @cstcbs AND REDALI_CBS = @redalicbs AND REDBC_CBS = @redbccbs AND REDALI_IBS = @redaliibs AND REDBC_IBS = @redbcibs",
                         delegate (MySqlParameterCollection p)
                         {
                             p.Add("@cclasstrib", MySqlDbType.VarChar).Value = imposto.cClassTrib;
@@ -150,7 +150,7 @@ namespace SincronizadorImendes.DAL
                             p.Add("@redalicbs", MySqlDbType.Decimal).Value = imposto.redCbs;
                             p.Add("@redbccbs", MySqlDbType.Decimal).Value = imposto.redBcCbs;
                             p.Add("@redaliibs", MySqlDbType.Decimal).Value = imposto_uf_local.redLiqIbs;
-                            p.Add("@redbcis", MySqlDbType.Decimal).Value = imposto_uf_local.redBcIbs;
+                            p.Add("@redbcibs", MySqlDbType.Decimal).Value = imposto_uf_local.redBcIbs;
                         });
 
                         if (idfiscal == 0)// caso não retorne o id insere na table gpfiscal
@@ -175,7 +175,7 @@ namespace SincronizadorImendes.DAL
                             {
                                 idfiscal = DB_Util.ExecuteScalar<int>(
                                 @"SELECT IDFISCAL FROM gpfiscal WHERE CCLASSTRIB = @cclasstrib AND ALI_CBS = @alicbs AND IBS_UF = @ibsuf AND 
-                            IBS_MUN = @ibsmun AND CST_CBS = @cstcbs AND REDALI_CBS = @redalicbs AND REDBC_CBS = @redbccbs AND REDALI_IBS = @redaliibs AND REDBC_IBS = @redbcis",
+                            IBS_MUN = @ibsmun AND CST_CBS = @cstcbs AND REDALI_CBS = @redalicbs AND REDBC_CBS = @redbccbs AND REDALI_IBS = @redaliibs AND REDBC_IBS = @redbcibs",
                                 delegate (MySqlParameterCollection p)
                                 {
                                     p.Add("@cclasstrib", MySqlDbType.VarChar).Value = imposto.cClassTrib;
@@ -186,7 +186,7 @@ namespace SincronizadorImendes.DAL
                                     p.Add("@redalicbs", MySqlDbType.Decimal).Value = imposto.redCbs;
                                     p.Add("@redbccbs", MySqlDbType.Decimal).Value = imposto.redBcCbs;
                                     p.Add("@redaliibs", MySqlDbType.Decimal).Value = imposto_uf_local.redLiqIbs;
-                                    p.Add("@redbcis", MySqlDbType.Decimal).Value = imposto_uf_local.redBcIbs;
+                                    p.Add("@redbcibs", MySqlDbType.Decimal).Value = imposto_uf_local.redBcIbs;
                                 });
                             }
                         }
