@@ -7,20 +7,20 @@ namespace SincronizadorImendes
     {
         public static void GravarLog(string text)
         {
-            string CRLF = "";
-            CRLF += new string('=', 15) + "\n";
-            CRLF += $"{DateTime.Now:dd/MM/yyyy HH:mm:ss} - {text}" + "\n";
-            CRLF += new string('=', 15) + "\n\n";
-            File.AppendAllText($"log.txt", CRLF);
+            string registro = "";
+            registro += new string('=', 15) + "\n";
+            registro += $"{DateTime.Now:dd/MM/yyyy HH:mm:ss} - {text}" + "\n";
+            registro += new string('=', 15) + "\n\n";
+            File.AppendAllText("log.txt", registro);
         }
         public static void GravarRetorno(string json)
         {
-            File.WriteAllText($"retorno.json", json);
+            File.WriteAllText("retorno.json", json);
         }
 
         public static void GravarEnvio(string json)
         {
-            File.WriteAllText($"envio.json", json);
+            File.WriteAllText("envio.json", json);
         }
     }
 }
