@@ -1,11 +1,8 @@
-using ConfigImendes;
-using MySql.Data.MySqlClient;
 using Newtonsoft.Json;
 using RestSharp;
 using SincronizadorImendes.DTO;
 using System;
 using System.Net;
-using System.Windows.Forms;
 
 
 namespace SincronizadorImendes.DAL

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using static SincronizadorImendes.DTO.IMPOSTOS_DTO_RET;
 
 namespace SincronizadorImendes.DTO
 {
