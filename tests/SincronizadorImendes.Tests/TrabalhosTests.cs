@@ -10,7 +10,7 @@ using Xunit;
 
 namespace SincronizadorImendes.Tests
 {
-    // Um teste por trabalho de ../shared/jobs.md, pelo Program.Main e pelos botões da tela principal.
+    // Um teste por trabalho do programa, pelo Program.Main e pelos botões da tela principal.
     public class TrabalhosTests : Base
     {
         [Fact]
