@@ -120,11 +120,11 @@ namespace SincronizadorImendes.DAL
                 env.cabecalho.regimeEspecial = emp.regexpimd;
                 env.cabecalho.regimeTrib = emp.regtribimd;
                 env.cabecalho.contribuinte = int.Parse(emp.contriimd);
-                List<string> ucs = new List<string>
+                List<string> ufs = new List<string>
                 {
                     emp.EMPEST.Trim()
                 };
-                env.uf = ucs;
+                env.uf = ufs;
 
                 list_prod = TSLIMENDES_DAL.produtos_req(status);
 
