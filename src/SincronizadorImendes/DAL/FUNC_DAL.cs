@@ -177,7 +177,8 @@ namespace SincronizadorImendes.DAL
                     {
                         try
                         {
-                            int codProd = req.Single(a => a.codigo == long.Parse(produto).ToString()).codprod;
+                            IMPOSTOS_DTO_ENV.Produto enviado = req.Single(a => a.codigo == long.Parse(produto).ToString());
+                            int codProd = enviado.codprod;
                             if (codProd > 0)
                             {
                                 DB_Util.gravalog("Carregando Impostos Produto: " + produto);
@@ -189,7 +190,7 @@ namespace SincronizadorImendes.DAL
                                 tsimendes.cest = grupo.cest;
                                 tsimendes.lista = grupo.lista;
                                 tsimendes.tipo = grupo.tipo;
-                                tsimendes.tipoCodigo = req.Single(r => r.codprod == codProd).tipoCodigo ?? 0;
+                                tsimendes.tipoCodigo = enviado.tipoCodigo ?? 0;
                                 tsimendes.codANP = grupo.codanp;
                                 tsimendes.cstEntPis = AjustarCstPisCofins(grupo.piscofins.cstEnt, grupo.piscofins.nri, crtEmpresa);
                                 tsimendes.cstSaiPis = AjustarCstPisCofins(grupo.piscofins.cstSai, grupo.piscofins.nri, crtEmpresa);
